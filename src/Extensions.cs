@@ -196,7 +196,7 @@ namespace ZendaTix
       }
     }
 
-    public static void SaveResourceToDisk(string resourceName, string fileToExtractTo)
+    public static void SaveResourceToDisk(this string resourceName, string fileToExtractTo)
     {
       using (Stream sStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
       using (FileStream fsOutput = new FileStream(fileToExtractTo, FileMode.Create))

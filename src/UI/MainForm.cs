@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using ZendaTix.InstallerData;
-using TeklaExtensionPackage.Objects;
 using ElvoTia;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;

@@ -1,7 +1,9 @@
 #!/usr/bin/env bash
 # Stand-in for the Windows host (see README): installs what the program needs on Debian, makes the
-# Programs and Features key exist in Mono's registry, starts Xvfb when there is no display, runs
-# the command it is given and ends what it started.
+# Programs and Features key exist in Mono's registry, starts Xvfb when there is no display and the
+# download server stand-in on ZENDATIX_SERVER_PORT (8765) serving ZENDATIX_SERVER_ROOT (.server),
+# points the built program's server address setting at it, runs the command it is given and ends
+# what it started.
 set -euo pipefail
 
 need=""
@@ -28,5 +30,17 @@ if [ -z "${DISPLAY:-}" ]; then
   export DISPLAY=":$n"
   for _ in $(seq 50); do [ -e /tmp/.X11-unix/X$n ] && break; sleep 0.1; done
 fi
+
+here=$(cd "$(dirname "$0")" && pwd)
+port=${ZENDATIX_SERVER_PORT:-8765}
+serverRoot=${ZENDATIX_SERVER_ROOT:-$here/../.server}
+mkdir -p "$serverRoot"
+python3 "$here/download_server.py" "$serverRoot" "$port" &
+started+=($!)
+for config in "$here"/../src/bin/*/net48/ZendaTix.exe.config; do
+  if [ -e "$config" ]; then
+    sed -i "s#key=\"ServerAddress\" value=\"[^\"]*\"#key=\"ServerAddress\" value=\"http://127.0.0.1:$port/install/{0}/\"#" "$config"
+  fi
+done
 
 "$@"

@@ -1,7 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -34,6 +36,42 @@ namespace ZendaTix.Tests
         public string Root { get; }
 
         public string TeklaData { get; }
+
+        /// <summary>The folder of install/2022 that the test's download server serves.</summary>
+        public string ServerFolder(string folder = "")
+        {
+            return Path.Combine(Root, "server", "install", "2022", folder);
+        }
+
+        /// <summary>
+        /// The download server stand-in on the port that the tests' App.config names, until
+        /// disposed.
+        /// </summary>
+        public IDisposable StartServer()
+        {
+            string stubs = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(stubs, "stubs", "download_server.py")))
+            {
+                stubs = Path.GetDirectoryName(stubs);
+            }
+
+            Directory.CreateDirectory(ServerFolder());
+            var server = Process.Start(new ProcessStartInfo("python3", $"\"{Path.Combine(stubs, "stubs", "download_server.py")}\" \"{Path.Combine(Root, "server")}\" 8766") { UseShellExecute = false });
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", 8766).Close();
+                    break;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+
+            return new Stopper(server);
+        }
 
         public string Log => File.ReadAllText(Path.Combine(Constants.InstallerFolder, Constants.FileNameLog));
 
@@ -116,8 +154,25 @@ namespace ZendaTix.Tests
 
         public void Dispose()
         {
+            Extensions.RemoveFromProgramsAndFeatures();
             Environment.CurrentDirectory = Path.GetTempPath();
             Directory.Delete(Root, true);
+        }
+
+        private sealed class Stopper : IDisposable
+        {
+            private readonly Process process;
+
+            public Stopper(Process process)
+            {
+                this.process = process;
+            }
+
+            public void Dispose()
+            {
+                process.Kill();
+                process.WaitForExit();
+            }
         }
 
         private static void Invoke(object owner, string method, params object[] arguments)

@@ -2,6 +2,7 @@ namespace ZendaTix
 {
   using System;
   using System.Diagnostics;
+  using System.Drawing;
   using System.IO;
   using System.Linq;
   using System.Reflection;
@@ -50,7 +51,12 @@ namespace ZendaTix
       {
         // Mono does not dock a panel of an AutoSize form that is shown later, so the second page
         // would stay below the window there; once the window is shown, its size stays as it is.
-        mainForm.Shown += (sender, e) => mainForm.AutoSize = false;
+        mainForm.Shown += (sender, e) =>
+        {
+          Size clientSize = mainForm.ClientSize;
+          mainForm.AutoSize = false;
+          mainForm.ClientSize = clientSize;
+        };
         Application.Run(mainForm);
         return mainForm.ExitCode;
       }

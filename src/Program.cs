@@ -30,7 +30,8 @@ namespace ZendaTix
 
       if (args.Contains(Constants.ApplicationUpdateInstaller))
       {
-        string newInstaller = ((OnlineClient.IOnlineClient)new OnlineClient.FtpClient(null)).DownloadInstaller();
+        OnlineClient.IOnlineClient onlineClient = new OnlineClient.FtpClient(null);
+        string newInstaller = onlineClient.DownloadInstaller();
         if (!string.IsNullOrEmpty(newInstaller))
         {
           // The download is a temp file, which only starts without the shell.

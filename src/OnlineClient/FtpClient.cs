@@ -18,7 +18,7 @@ namespace ZendaTix.OnlineClient
     private const string csServerGetTools = "GetInstallationData.php";
     private const string csServerLink = "https://downloads.example/install/{0}/";
     // The server address setting (App.config appSettings), csServerLink when none is set.
-    private static readonly string ServerLink = ConfigurationManager.AppSettings["ServerAddress"] ?? csServerLink;
+    private static readonly string serverLink = ConfigurationManager.AppSettings["ServerAddress"] ?? csServerLink;
     private readonly MainForm parent;
     private CookieContainer container;
 
@@ -59,7 +59,7 @@ namespace ZendaTix.OnlineClient
       {
         using (WebClient ftpClient = new WebClient())
         {
-          var link = string.Format(ServerLink, "2022");
+          var link = string.Format(serverLink, "2022");
           link = string.Format("{0}Rentalin_TS{1}_{2}.exe", link, "2022", "Poland");
           var data = ftpClient.DownloadData(link);
           if (data.Length > 0)
@@ -82,7 +82,7 @@ namespace ZendaTix.OnlineClient
         using (WebClient ftpClient = new WebClient())
         {
           var environmentToolsPath = Path.Combine("environments", "Poland").ToLower();
-          var link = string.Format(ServerLink, "2022");
+          var link = string.Format(serverLink, "2022");
           var files = JsonConvert.DeserializeObject<List<string>>(ftpClient.DownloadString(link + csServerGetTools))
                                .WhereToolIsTsep(environmentToolsPath)
                                .Select(tool => new FtpTool(link + tool)).ToList();
@@ -126,7 +126,7 @@ namespace ZendaTix.OnlineClient
       {
         using (WebClient ftpClient = new WebClient())
         {
-          var link = string.Format(ServerLink, "2022");
+          var link = string.Format(serverLink, "2022");
           var data = Encoding.Default.GetString(ftpClient.DownloadData(link + "Environments/Poland/IgnoreTool.INI"));
           var tools = data
                       .Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
@@ -161,7 +161,7 @@ namespace ZendaTix.OnlineClient
       {
         using (WebClient ftpClient = new WebClient())
         {
-          var link = string.Format(ServerLink, "2022");
+          var link = string.Format(serverLink, "2022");
           var environmentToolsPath = Path.Combine("environments", "Poland").ToLower();
           var files = JsonConvert.DeserializeObject<List<string>>(ftpClient.DownloadString(link + csServerGetTools))
                                .WhereToolIsTsep(environmentToolsPath)

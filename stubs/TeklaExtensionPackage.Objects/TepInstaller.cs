@@ -11,10 +11,7 @@ namespace Tekla.Structures.TeklaExtensionPackage.Objects
   {
     public EnvironmentsTracker(string dataDirectory)
     {
-      this.DataDirectory = dataDirectory;
     }
-
-    public string DataDirectory { get; }
   }
 
   public class TepInstaller

@@ -333,6 +333,8 @@ namespace ZendaTix
               return "\'";
             case "\"":
               return "\"";
+            case "\\":
+              return "\\";
             case "0":
               return "\0";
             case "a":
@@ -635,6 +637,14 @@ namespace ZendaTix
       public static void LocalizeToolStrip(CSLocalization localization, object obj)
       {
         ToolStrip toolStrip = obj as ToolStrip;
+
+        if (obj is ContextMenu)
+        {
+          foreach (MenuItem item in ((ContextMenu)obj).MenuItems)
+          {
+            localization.Localize(item);
+          }
+        }
 
         if (toolStrip == null)
         {

@@ -14,9 +14,11 @@ namespace ZendaTix
     {
       get
       {
-        WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent();
-        WindowsPrincipal windowsPrincipal = new WindowsPrincipal(windowsIdentity);
-        return windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator);
+        using (WindowsIdentity windowsIdentity = WindowsIdentity.GetCurrent())
+        {
+          WindowsPrincipal windowsPrincipal = new WindowsPrincipal(windowsIdentity);
+          return windowsPrincipal.IsInRole(WindowsBuiltInRole.Administrator);
+        }
       }
     }
 
@@ -183,8 +185,10 @@ namespace ZendaTix
 
         try
         {
-          if (uninstallKey.OpenSubKey(Constants.InstallerGUID, false) != null)
+          RegistryKey installerKey = uninstallKey.OpenSubKey(Constants.InstallerGUID, false);
+          if (installerKey != null)
           {
+            installerKey.Close();
             // DeleteSubKey throws if the key still has subkeys; that error is wrapped below.
             uninstallKey.DeleteSubKey(Constants.InstallerGUID);
           }

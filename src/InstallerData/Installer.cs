@@ -55,10 +55,13 @@ namespace ZendaTix.InstallerData
             // The background thread builds allInstaledTseps, so every method that reads that
             // tracker or the three tool lists must call startGetTeklaInfo.Join first. The tool
             // lists are plain List<T> and are not locked.
+            // Only an installation that detection found has records for the tracker: cached and
+            // fallback entries, added below, leave ToolsToUnInstall with the entries read from disk.
+            bool teklaDetected = CurrentTekla != null;
             startGetTeklaInfo = new Thread(() =>
             {
                 allInstaledTseps = new TepInstalledPackagesTracker();
-                if (CurrentTekla != null)
+                if (teklaDetected)
                 {
                     UpDateRecords();
                 }
@@ -78,8 +81,7 @@ namespace ZendaTix.InstallerData
                     this.logWriter.AddGroupSeparator();
                 }
 
-                // ToolsToInstall is filled by the constructor after this thread starts, so this
-                // block may log an empty or partial list depending on timing.
+                // The thread starts once the constructor has queued the bundled packages.
                 if (ToolsToInstall.Count > 0)
                 {
                     this.logWriter.AddGroupSeparator();
@@ -91,11 +93,6 @@ namespace ZendaTix.InstallerData
                     this.logWriter.AddGroupSeparator();
                 }
             });
-            // The thread is started before the fallback lookup below, so CurrentTekla can be null
-            // inside the thread even when the fallback later finds a 2022.0 folder. In that case
-            // UpDateRecords is skipped and ToolsToUnInstall keeps the entries read from disk.
-            startGetTeklaInfo.Start();
-
             // The found installation is cached to disk so that a later run can fall back to it
             // when detection returns no 2022.0 entry.
             if (CurrentTekla != null)
@@ -140,7 +137,10 @@ namespace ZendaTix.InstallerData
                 }
             }
 
-            this.logWriter.WriteLineLog(WindowsIdentity.GetCurrent().Name);
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+            {
+                this.logWriter.WriteLineLog(identity.Name);
+            }
             this.logWriter.WriteLineLog("Tekla info");
             if (CurrentTekla != null)
             {
@@ -174,6 +174,8 @@ namespace ZendaTix.InstallerData
             {
                 this.logWriter.WriteLineLog($"Tekla version: {"2022"} isn't installed.");
             }
+
+            startGetTeklaInfo.Start();
         }
 
         /// <summary>
@@ -282,6 +284,7 @@ namespace ZendaTix.InstallerData
 
         public bool InstallEnvironments(bool deleteTSEPAfterinstall = false)
         {
+            startGetTeklaInfo.Join();
             List<ToolData> environments = ToolsToInstall.Where(item => item.IsEnvironment).ToList();
             if (environments.Count > 0)
             {
@@ -309,7 +312,6 @@ namespace ZendaTix.InstallerData
                     return installed;
                 });
 
-                startGetTeklaInfo.Join();
                 allInstaledTseps.UpdatePackageRecordsForAllTeklaVersions();
                 UpDateRecords();
                 InstalledTools.Sort();
@@ -376,6 +378,7 @@ namespace ZendaTix.InstallerData
 
         public bool InstallTools(bool deleteTSEPAfterinstall = false)
         {
+            startGetTeklaInfo.Join();
             if (ToolsToInstall.Count > 0)
             {
                 logWriter.WriteLineLog("Install tools");
@@ -399,7 +402,6 @@ namespace ZendaTix.InstallerData
                     return installed;
                 });
 
-                startGetTeklaInfo.Join();
                 allInstaledTseps.UpdatePackageRecordsForAllTeklaVersions();
                 UpDateRecords();
                 InstalledTools.Sort();

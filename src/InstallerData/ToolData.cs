@@ -112,8 +112,8 @@ namespace ZendaTix.InstallerData
 
         public int CompareTo(ToolData other)
         {
-            // Same names sort by version, newest first. Otherwise the environment package always
-            // sorts ahead, and other names sort by ordinal-culture string comparison.
+            // Same names sort by version, newest first. Otherwise an environment package sorts ahead
+            // of any other, and other names sort by ordinal-culture string comparison.
             var val = this.Name.CompareTo(other.Name);
             if (val == 0)
             {
@@ -121,11 +121,11 @@ namespace ZendaTix.InstallerData
             }
             else
             {
-                if (this.IsEnvironment)
+                if (this.IsEnvironment && !other.IsEnvironment)
                 {
                     return -1;
                 }
-                else if (other.IsEnvironment)
+                else if (other.IsEnvironment && !this.IsEnvironment)
                 {
                     return 1;
                 }

@@ -16,17 +16,12 @@ namespace ZendaTix.OnlineClient
 
     public void Donwload()
     {
-      try
+      using (WebClient ftpClient = new WebClient())
       {
-        using (WebClient ftpClient = new WebClient())
-        {
-          var data = ftpClient.DownloadData(ftpPath);
-          File.WriteAllBytes(this.TSEPPath.FullName, data);
-          this.TSEPPath.Refresh();
-        }
+        var data = ftpClient.DownloadData(ftpPath);
+        File.WriteAllBytes(this.TSEPPath.FullName, data);
+        this.TSEPPath.Refresh();
       }
-      catch
-      { }
     }
   }
 }

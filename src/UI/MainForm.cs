@@ -512,7 +512,15 @@ namespace ZendaTix.UI
                 itemFont = new Font(this.lbMessages.Font, FontStyle.Bold);
             }
 
-            e.Graphics.DrawString(item.Message, itemFont, new SolidBrush(item.ItemColor), e.Bounds.X, e.Bounds.Y);
+            using (var brush = new SolidBrush(item.ItemColor))
+            {
+                e.Graphics.DrawString(item.Message, itemFont, brush, e.Bounds.X, e.Bounds.Y);
+            }
+
+            if (item.Bolt)
+            {
+                itemFont.Dispose();
+            }
         }
 
         private void OperationButtonClick(object sender, EventArgs e)
@@ -596,12 +604,15 @@ namespace ZendaTix.UI
         private void ResizeListBox()
         {
             var width = 0;
-            foreach (ListBoxItem item in this.lbMessages.Items)
+            using (var graphics = this.lbMessages.CreateGraphics())
             {
-                var curWidth = (int)this.lbMessages.CreateGraphics().MeasureString(item.Message, this.lbMessages.Font).Width;
-                if (curWidth > width)
+                foreach (ListBoxItem item in this.lbMessages.Items)
                 {
-                    width = curWidth;
+                    var curWidth = (int)graphics.MeasureString(item.Message, this.lbMessages.Font).Width;
+                    if (curWidth > width)
+                    {
+                        width = curWidth;
+                    }
                 }
             }
 

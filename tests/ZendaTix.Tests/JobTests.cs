@@ -144,13 +144,6 @@ namespace ZendaTix.Tests
                 Directory.Delete(Path.Combine(host.TeklaData, "bin"));
                 using (var form = host.NewMainForm())
                 {
-                    // The Installer's thread may empty the records before the action runs: the
-                    // recorded list is put back once it has ended.
-                    var installer = TestHost.InstallerOf(form);
-                    TestHost.Field<Thread>(installer, "startGetTeklaInfo").Join();
-                    installer.ToolsToUnInstall.Clear();
-                    installer.ToolsToUnInstall.AddRange(JsonConvert.DeserializeObject<List<ToolData>>(Recorded(), new VersionConverter()));
-
                     TestHost.Run(form, Constants.EAction.Uninstall);
 
                     Assert.Equal("Black: Dezinstalacja została ukończona pomyślnie", TestHost.Messages(form).Last());
@@ -163,7 +156,7 @@ namespace ZendaTix.Tests
         }
 
         [Fact]
-        public void UnreachableServerAndRunningTeklaAreReported()
+        public void UnreachableServerMissingPackageAndRunningTeklaAreReported()
         {
             using (var host = new TestHost())
             using (var form = host.NewMainForm())
@@ -185,6 +178,19 @@ namespace ZendaTix.Tests
                     Assert.True(installer.TeklaIsRunning());
                     running.Kill();
                 }
+            }
+
+            // The server lists a package that it can't send.
+            using (var host = new TestHost())
+            using (host.StartServer())
+            using (var form = host.NewMainForm())
+            {
+                Directory.CreateDirectory(host.ServerFolder("Tools"));
+                Process.Start("ln", $"-s missing \"{host.ServerFolder("Tools/CS_Beam_Tools_2022.0_1.0.tsep")}\"").WaitForExit();
+                TestHost.Run(form, Constants.EAction.Install);
+
+                Assert.Same(ErrorCode.Online, TestHost.InstallerOf(form).ErrorCode);
+                Assert.Equal("Red: Instalacja została ukończona z błędami", TestHost.Messages(form).Last());
             }
         }
 

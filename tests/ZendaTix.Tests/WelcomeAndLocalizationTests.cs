@@ -41,10 +41,8 @@ namespace ZendaTix.Tests
                     Assert.Equal(new[] { "Biblioteka Rentalin jest już zainstalowana", "Napraw", "Odinstaluj", "Zamknij" }, VisibleTexts(form));
                 }
 
-                // Tekla is gone, and no cached InstalledTSInfo.json knows it (with one, the
-                // Installer's thread may empty the records first).
+                // Tekla is gone: only the cached InstalledTSInfo.json knows it.
                 Directory.Delete(Path.Combine(host.TeklaData, "bin"));
-                File.Delete(Path.Combine(Constants.InstallerFolder, Constants.InstalledTSInfo));
                 using (var form = host.NewMainForm())
                 {
                     Assert.Equal(new[] { "Odinstaluj", "Program Tekla Structures 2022 nie jest zainstalowany", "Zamknij" }, VisibleTexts(form));
@@ -55,12 +53,12 @@ namespace ZendaTix.Tests
         [Fact]
         public void AilTranslatesAlblTextsOfAFormAndPassesOthersThrough()
         {
-            string ail = "string_utf8 albl_Install\n{\n  entry = (\"enu\", \"Install\");\n  entry = (\"plk\", \"Instaluj\\nteraz\");\n};\n"
+            string ail = "string_utf8 albl_Install\n{\n  entry = (\"enu\", \"Install\");\n  entry = (\"plk\", \"Instaluj\\nteraz\\\\\");\n};\n"
                        + "string_utf8 albl_Close\n{\n  entry = (\"enu\", \"Close\");\n};\n";
             var localization = new CSLocalization(Constants.ELanguage.plk, new MemoryStream(Encoding.UTF8.GetBytes(ail)));
             using (var form = new Form { Text = "albl_Install" })
             {
-                var panel = new Panel();
+                var panel = new Panel { ContextMenu = new ContextMenu(new[] { new MenuItem("albl_Install") }) };
                 var known = new Button { Text = "albl_Install" };
                 var otherLanguage = new Label { Text = "albl_Close" };
                 var plain = new Label { Text = "Install" };
@@ -69,8 +67,9 @@ namespace ZendaTix.Tests
 
                 localization.Localize(form);
 
-                Assert.Equal("Instaluj\nteraz", form.Text);
-                Assert.Equal("Instaluj\nteraz", known.Text);
+                Assert.Equal("Instaluj\nteraz\\", form.Text);
+                Assert.Equal("Instaluj\nteraz\\", known.Text);
+                Assert.Equal("Instaluj\nteraz\\", panel.ContextMenu.MenuItems[0].Text);
                 Assert.Equal("albl_Close", otherLanguage.Text);
                 Assert.Equal("Install", plain.Text);
             }

@@ -3,18 +3,18 @@ namespace ElvoTia
   using System.Drawing;
 
   /// <summary>
-  /// One message of the window's list; MainForm draws it in its colour, bold when Bolt is set.
+  /// One message of the window's list; MainForm draws it in its colour, bold when Bold is set.
   /// </summary>
   public class ListBoxItem
   {
-    public ListBoxItem(string message, Color itemColor, bool bolt)
+    public ListBoxItem(string message, Color itemColor, bool bold)
     {
       this.Message = message;
       this.ItemColor = itemColor;
-      this.Bolt = bolt;
+      this.Bold = bold;
     }
 
-    public bool Bolt { get; }
+    public bool Bold { get; }
 
     public Color ItemColor { get; }
 

@@ -25,7 +25,7 @@ namespace ZendaTix.InstallerData
         private readonly Thread startGetTeklaInfo;
         private readonly TepInstaller tepInstaller;
         private readonly TepUninstaller tepUninstaller;
-        private TepInstalledPackagesTracker allInstaledTseps;
+        private TepInstalledPackagesTracker allInstalledTseps;
 
         public Installer(LogWriter logWriter, UI.MainForm parent = null) : base(parent)
         {
@@ -52,7 +52,7 @@ namespace ZendaTix.InstallerData
             allInstalledTekla = TepObjectUtilities.GetInstalledTeklaVersionsCompatibleWithTep().Select(tekla => { return new InstalledTeklaInfo(tekla); })
                                                                                                .ToList();
 
-            // The background thread builds allInstaledTseps, so every method that reads that
+            // The background thread builds allInstalledTseps, so every method that reads that
             // tracker or the three tool lists must call startGetTeklaInfo.Join first. The tool
             // lists are plain List<T> and are not locked.
             // Only an installation that detection found has records for the tracker: cached and
@@ -60,10 +60,10 @@ namespace ZendaTix.InstallerData
             bool teklaDetected = CurrentTekla != null;
             startGetTeklaInfo = new Thread(() =>
             {
-                allInstaledTseps = new TepInstalledPackagesTracker();
+                allInstalledTseps = new TepInstalledPackagesTracker();
                 if (teklaDetected)
                 {
-                    UpDateRecords();
+                    UpdateRecords();
                 }
 
                 InstalledTools.Sort();
@@ -282,7 +282,7 @@ namespace ZendaTix.InstallerData
             }
         }
 
-        public bool InstallEnvironments(bool deleteTSEPAfterinstall = false)
+        public bool InstallEnvironments(bool deleteTSEPAfterInstall = false)
         {
             startGetTeklaInfo.Join();
             List<ToolData> environments = ToolsToInstall.Where(item => item.IsEnvironment).ToList();
@@ -297,7 +297,7 @@ namespace ZendaTix.InstallerData
                 // failures. Its count decides both the error code and the return value below.
                 environments.RemoveAll(tool =>
                 {
-                    bool installed = InstallPackage(tool, deleteTSEPAfterinstall);
+                    bool installed = InstallPackage(tool, deleteTSEPAfterInstall);
                     if (installed)
                     {
                         parent?.WriteMessage(Constants.EMessageType.Info, tool.Name);
@@ -312,11 +312,11 @@ namespace ZendaTix.InstallerData
                     return installed;
                 });
 
-                allInstaledTseps.UpdatePackageRecordsForAllTeklaVersions();
-                UpDateRecords();
+                allInstalledTseps.UpdatePackageRecordsForAllTeklaVersions();
+                UpdateRecords();
                 InstalledTools.Sort();
                 ToolsToUnInstall.Sort();
-                // The saved list is written after UpDateRecords, so only tools the tracker
+                // The saved list is written after UpdateRecords, so only tools the tracker
                 // confirms are persisted.
                 File.WriteAllText(installedFileInfo.FullName, JsonConvert.SerializeObject(ToolsToUnInstall, jsonSerializerSettings));
             }
@@ -332,19 +332,19 @@ namespace ZendaTix.InstallerData
             return environments.Count == 0;
         }
 
-        public bool InstallPackage(ToolData toolToInstall, bool deleteTSEPAfterinstall = false)
+        public bool InstallPackage(ToolData toolToInstall, bool deleteTSEPAfterInstall = false)
         {
             // Any earlier install with the same Name is removed before the new package is
             // installed. If the new package then fails to install, the tool is left uninstalled
             // and has already been dropped from ToolsToUnInstall.
             ToolData previous = InstalledTools.Find(tool => tool.Name == toolToInstall.Name);
-            if (previous != null && previous.UinstallRecord != null)
+            if (previous != null && previous.UninstallRecord != null)
             {
-                tepUninstaller.UninstallProduct(previous.UinstallRecord);
-                ToolData toremove = ToolsToUnInstall.Find(x => x.Name == previous.Name);
-                if (toremove != null)
+                tepUninstaller.UninstallProduct(previous.UninstallRecord);
+                ToolData toRemove = ToolsToUnInstall.Find(x => x.Name == previous.Name);
+                if (toRemove != null)
                 {
-                    ToolsToUnInstall.Remove(toremove);
+                    ToolsToUnInstall.Remove(toRemove);
                 }
             }
 
@@ -353,7 +353,7 @@ namespace ZendaTix.InstallerData
             // this order.
             if (tepInstaller.PackageFileExists(toolToInstall.TSEPPath.FullName))
             {
-                if (tepInstaller.OpenPackageAndInstallFiles(deleteTSEPAfterinstall))
+                if (tepInstaller.OpenPackageAndInstallFiles(deleteTSEPAfterInstall))
                 {
                     parent?.ReportProgress(true);
                     return true;
@@ -376,7 +376,7 @@ namespace ZendaTix.InstallerData
             return false;
         }
 
-        public bool InstallTools(bool deleteTSEPAfterinstall = false)
+        public bool InstallTools(bool deleteTSEPAfterInstall = false)
         {
             startGetTeklaInfo.Join();
             if (ToolsToInstall.Count > 0)
@@ -387,7 +387,7 @@ namespace ZendaTix.InstallerData
                 // failures stay in ToolsToInstall, and the result is true only when none are left.
                 ToolsToInstall.RemoveAll(tool =>
                 {
-                    bool installed = InstallPackage(tool, deleteTSEPAfterinstall);
+                    bool installed = InstallPackage(tool, deleteTSEPAfterInstall);
                     if (installed)
                     {
                         parent?.WriteMessage(Constants.EMessageType.Info, tool.Name);
@@ -402,11 +402,11 @@ namespace ZendaTix.InstallerData
                     return installed;
                 });
 
-                allInstaledTseps.UpdatePackageRecordsForAllTeklaVersions();
-                UpDateRecords();
+                allInstalledTseps.UpdatePackageRecordsForAllTeklaVersions();
+                UpdateRecords();
                 InstalledTools.Sort();
                 ToolsToUnInstall.Sort();
-                // The saved list is written after UpDateRecords, so only tools the tracker
+                // The saved list is written after UpdateRecords, so only tools the tracker
                 // confirms are persisted.
                 File.WriteAllText(installedFileInfo.FullName, JsonConvert.SerializeObject(ToolsToUnInstall, jsonSerializerSettings));
             }
@@ -431,10 +431,10 @@ namespace ZendaTix.InstallerData
         public bool TeklaIsRunning()
         {
             bool ret = false;
-            Process[] localByName = Process.GetProcessesByName("TeklaStructures");
-            for (int i = 0; CurrentTekla != null && i < localByName.Length && !ret; i++)
+            Process[] teklaProcesses = Process.GetProcessesByName("TeklaStructures");
+            for (int i = 0; CurrentTekla != null && i < teklaProcesses.Length && !ret; i++)
             {
-                ret = CurrentTekla.BinDirectory == new FileInfo(localByName[i].MainModule.FileName).Directory.FullName;
+                ret = CurrentTekla.BinDirectory == new FileInfo(teklaProcesses[i].MainModule.FileName).Directory.FullName;
             }
             return ret;
         }
@@ -452,13 +452,13 @@ namespace ZendaTix.InstallerData
                 parent?.WriteMessage(Constants.EMessageType.Info, "albl_UnInstalled_environment_");
                 foreach (ToolData tool in environments)
                 {
-                    if (tool.UinstallRecord != null)
+                    if (tool.UninstallRecord != null)
                     {
-                        ret &= UnInstallPackage(tool.UinstallRecord);
+                        ret &= UnInstallPackage(tool.UninstallRecord);
                     }
                 }
-                allInstaledTseps.UpdatePackageRecordsForAllTeklaVersions();
-                UpDateRecords();
+                allInstalledTseps.UpdatePackageRecordsForAllTeklaVersions();
+                UpdateRecords();
                 InstalledTools.Sort();
                 ToolsToUnInstall.Sort();
                 File.WriteAllText(installedFileInfo.FullName, JsonConvert.SerializeObject(ToolsToUnInstall, jsonSerializerSettings));
@@ -559,9 +559,9 @@ namespace ZendaTix.InstallerData
                 parent?.WriteMessage(Constants.EMessageType.Info, "albl_UnInstalled_tools_");
                 foreach (ToolData tool in toUninstall)
                 {
-                    if (tool.UinstallRecord != null)
+                    if (tool.UninstallRecord != null)
                     {
-                        bool uninstalled = UnInstallPackage(tool.UinstallRecord);
+                        bool uninstalled = UnInstallPackage(tool.UninstallRecord);
                         if (uninstalled)
                         {
                             logWriter.WriteLineLog($"{tool} was uninstalled successfully");
@@ -574,8 +574,8 @@ namespace ZendaTix.InstallerData
                         ret &= uninstalled;
                     }
                 }
-                allInstaledTseps.UpdatePackageRecordsForAllTeklaVersions();
-                UpDateRecords();
+                allInstalledTseps.UpdatePackageRecordsForAllTeklaVersions();
+                UpdateRecords();
                 InstalledTools.Sort();
                 ToolsToUnInstall.Sort();
 
@@ -606,9 +606,9 @@ namespace ZendaTix.InstallerData
                 logWriter.WriteLineLog("HardCore - UnInstallation");
                 foreach (ToolData tool in InstalledTools)
                 {
-                    if (tool.UinstallRecord != null)
+                    if (tool.UninstallRecord != null)
                     {
-                        bool uninstalled = UnInstallPackage(tool.UinstallRecord);
+                        bool uninstalled = UnInstallPackage(tool.UninstallRecord);
                         if (uninstalled)
                         {
                             logWriter.WriteLineLog($"{tool} was uninstalled successfully");
@@ -627,9 +627,9 @@ namespace ZendaTix.InstallerData
                 logWriter.WriteLineLog("UnInstallation");
                 foreach (ToolData tool in ToolsToUnInstall)
                 {
-                    if (tool.UinstallRecord != null)
+                    if (tool.UninstallRecord != null)
                     {
-                        bool uninstalled = UnInstallPackage(tool.UinstallRecord);
+                        bool uninstalled = UnInstallPackage(tool.UninstallRecord);
                         if (uninstalled)
                         {
                             logWriter.WriteLineLog($"{tool} was uninstalled successfully");
@@ -643,8 +643,8 @@ namespace ZendaTix.InstallerData
                     }
                 }
             }
-            allInstaledTseps.UpdatePackageRecordsForAllTeklaVersions();
-            UpDateRecords();
+            allInstalledTseps.UpdatePackageRecordsForAllTeklaVersions();
+            UpdateRecords();
             InstalledTools.Sort();
             ToolsToUnInstall.Sort();
 
@@ -728,16 +728,16 @@ namespace ZendaTix.InstallerData
 
         /// <summary>
         /// Rebuilds InstalledTools from the package tracker and reconciles ToolsToUnInstall against
-        /// it. allInstaledTseps must already be built, so call this only after the background
+        /// it. allInstalledTseps must already be built, so call this only after the background
         /// thread has finished or from inside it.
         /// </summary>
-        protected void UpDateRecords()
+        protected void UpdateRecords()
         {
             InstalledTools.Clear();
             // Only packages whose Manufacturer is "Rentalin" and whose DescriptiveName begins with
             // the current version string count as installed. For example, with Version "2022.0", a
             // name starting "2022.0" is kept and one starting "2021.0" is dropped.
-            InstalledTools.AddRange(allInstaledTseps.PackageRecords.Where(tool => tool.Manufacturer == "Rentalin" && CurrentTekla != null && tool.DescriptiveName.StartsWith(CurrentTekla.Version)).Select(x => new ToolData(x)));
+            InstalledTools.AddRange(allInstalledTseps.PackageRecords.Where(tool => tool.Manufacturer == "Rentalin" && CurrentTekla != null && tool.DescriptiveName.StartsWith(CurrentTekla.Version)).Select(x => new ToolData(x)));
             // Each saved entry is replaced by the live record with the same Name and Version, or
             // by null if there is none. The nulls are removed afterwards, so after this loop
             // ToolsToUnInstall only holds entries backed by a current package record. Going

@@ -22,7 +22,7 @@ namespace ZendaTix.InstallerData
             // removed, so installed and downloaded names of one product compare equal.
             this.Name = Regex.Replace(tool.ProductName.Replace("_", " ").Replace("(", string.Empty).Replace(")", string.Empty), @" net ", @" ", RegexOptions.IgnoreCase); // "CS_Poland_500-2_NO_Association_2021.0"
             this.Version = tool.ProductVersion;
-            this.UinstallRecord = tool;
+            this.UninstallRecord = tool;
             // If the last word holds any digit it is wrapped in parentheses, e.g. "Association
             // 2021.0" becomes "Association (2021.0)". Replace swaps every occurrence of that word,
             // not just the last.
@@ -65,7 +65,7 @@ namespace ZendaTix.InstallerData
                 this.Name = this.Name.Replace(last, $"({last})");
             }
 
-            this.UinstallRecord = null;
+            this.UninstallRecord = null;
         }
 
         public bool IsEnvironment => this.Name.Replace(" ", "_").Contains("CS_Poland_Environment");
@@ -90,7 +90,7 @@ namespace ZendaTix.InstallerData
         public FileInfo TSEPPath { get; set; }
 
         [JsonIgnore]
-        public TepInstalledPackageRecord UinstallRecord { get; set; }
+        public TepInstalledPackageRecord UninstallRecord { get; set; }
 
         public Version Version { get; set; }
 

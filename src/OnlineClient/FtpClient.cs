@@ -100,7 +100,7 @@ namespace ZendaTix.OnlineClient
 
           filteredTools.AsParallel().ForAll(ftpTool =>
           {
-            ftpTool.Donwload();
+            ftpTool.Download();
             lock (result)
             {
               result.Add(ftpTool);

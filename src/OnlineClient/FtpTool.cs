@@ -14,7 +14,7 @@ namespace ZendaTix.OnlineClient
       this.ftpPath = file;
     }
 
-    public void Donwload()
+    public void Download()
     {
       using (WebClient ftpClient = new WebClient())
       {

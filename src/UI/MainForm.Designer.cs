@@ -34,7 +34,7 @@ namespace ZendaTix.UI
 		private Label progressBarLabelLine2;
 		private Button uninstallButton;
 		private CheckBox checkBoxCheckForUpdates;
-		private Label lablelTeklaIsnlInstalled;
+		private Label lbTeklaIsNotInstalled;
 
 		protected override void Dispose(bool disposing)
 		{
@@ -62,7 +62,7 @@ namespace ZendaTix.UI
             this.lbWelcome = new System.Windows.Forms.Label();
             this.lbFirstBottomLine = new System.Windows.Forms.Label();
             this.pFirstBottom = new System.Windows.Forms.Panel();
-            this.lablelTeklaIsnlInstalled = new System.Windows.Forms.Label();
+            this.lbTeklaIsNotInstalled = new System.Windows.Forms.Label();
             this.uninstallButton = new System.Windows.Forms.Button();
             this.lbCsLibraryAlreadyInstalled = new System.Windows.Forms.Label();
             this.repairButton = new System.Windows.Forms.Button();
@@ -191,7 +191,7 @@ namespace ZendaTix.UI
             // 
             // pFirstBottom
             // 
-            this.pFirstBottom.Controls.Add(this.lablelTeklaIsnlInstalled);
+            this.pFirstBottom.Controls.Add(this.lbTeklaIsNotInstalled);
             this.pFirstBottom.Controls.Add(this.uninstallButton);
             this.pFirstBottom.Controls.Add(this.lbCsLibraryAlreadyInstalled);
             this.pFirstBottom.Controls.Add(this.repairButton);
@@ -203,15 +203,15 @@ namespace ZendaTix.UI
             this.pFirstBottom.Size = new System.Drawing.Size(604, 35);
             this.pFirstBottom.TabIndex = 6;
             // 
-            // lablelTeklaIsnlInstalled
+            // lbTeklaIsNotInstalled
             // 
-            this.lablelTeklaIsnlInstalled.AutoSize = true;
-            this.lablelTeklaIsnlInstalled.BackColor = System.Drawing.Color.Transparent;
-            this.lablelTeklaIsnlInstalled.Location = new System.Drawing.Point(12, 11);
-            this.lablelTeklaIsnlInstalled.Name = "lablelTeklaIsnlInstalled";
-            this.lablelTeklaIsnlInstalled.Size = new System.Drawing.Size(275, 13);
-            this.lablelTeklaIsnlInstalled.TabIndex = 6;
-            this.lablelTeklaIsnlInstalled.Text = "albl_Program_Tekla_Structures_VERSION_isnt_installed";
+            this.lbTeklaIsNotInstalled.AutoSize = true;
+            this.lbTeklaIsNotInstalled.BackColor = System.Drawing.Color.Transparent;
+            this.lbTeklaIsNotInstalled.Location = new System.Drawing.Point(12, 11);
+            this.lbTeklaIsNotInstalled.Name = "lbTeklaIsNotInstalled";
+            this.lbTeklaIsNotInstalled.Size = new System.Drawing.Size(275, 13);
+            this.lbTeklaIsNotInstalled.TabIndex = 6;
+            this.lbTeklaIsNotInstalled.Text = "albl_Program_Tekla_Structures_VERSION_isnt_installed";
             // 
             // uninstallButton
             // 

@@ -62,7 +62,7 @@ namespace ZendaTix.UI
                     this.installButton.Visible = false;
 
                     this.lbCsLibraryAlreadyInstalled.Visible = true;
-                    this.lablelTeklaIsnlInstalled.Visible = false;
+                    this.lbTeklaIsNotInstalled.Visible = false;
 
                 }
                 else
@@ -77,7 +77,7 @@ namespace ZendaTix.UI
                     this.installButton.Visible = true;
 
                     this.lbCsLibraryAlreadyInstalled.Visible = false;
-                    this.lablelTeklaIsnlInstalled.Visible = false;
+                    this.lbTeklaIsNotInstalled.Visible = false;
                 }
 
                 // This check runs after the block above and overrides it: without the application,
@@ -97,7 +97,7 @@ namespace ZendaTix.UI
                         this.installButton.Visible = false;
 
                         this.lbCsLibraryAlreadyInstalled.Visible = false;
-                        this.lablelTeklaIsnlInstalled.Visible = true;
+                        this.lbTeklaIsNotInstalled.Visible = true;
                     }
                     else
                     {
@@ -111,13 +111,13 @@ namespace ZendaTix.UI
                         this.installButton.Visible = false;
 
                         this.lbCsLibraryAlreadyInstalled.Visible = false;
-                        this.lablelTeklaIsnlInstalled.Visible = true;
+                        this.lbTeklaIsNotInstalled.Visible = true;
                     }
                 }
 
                 this.Localization.Localize(this);
                 // Runs after Localize so the placeholder in the translated text is filled in.
-                this.lablelTeklaIsnlInstalled.Text = this.lablelTeklaIsnlInstalled.Text.Replace("VERSION", "2022");
+                this.lbTeklaIsNotInstalled.Text = this.lbTeklaIsNotInstalled.Text.Replace("VERSION", "2022");
 
                 // Runs off the UI thread; the setter marshals the progress bar change back through
                 // Invoke.
@@ -507,7 +507,7 @@ namespace ZendaTix.UI
             }
 
             var itemFont = this.lbMessages.Font;
-            if (item.Bolt)
+            if (item.Bold)
             {
                 itemFont = new Font(this.lbMessages.Font, FontStyle.Bold);
             }
@@ -517,7 +517,7 @@ namespace ZendaTix.UI
                 e.Graphics.DrawString(item.Message, itemFont, brush, e.Bounds.X, e.Bounds.Y);
             }
 
-            if (item.Bolt)
+            if (item.Bold)
             {
                 itemFont.Dispose();
             }

@@ -18,7 +18,7 @@ namespace ZendaTix.UI
     public partial class MainForm : Form
     {
         private readonly Installer installer;
-        private List<ToolData> sharePointTools;
+        private List<ToolData> onlineTools;
 
         public MainForm(Constants.EAction action, CSLocalization localization, LogWriter logWriter, bool checkForUpdates)
         {
@@ -121,7 +121,7 @@ namespace ZendaTix.UI
 
                 // Runs off the UI thread; the setter marshals the progress bar change back through
                 // Invoke.
-                new Thread(() => { this.SharePointTools = this.installer.GetOnlineToolsData(); }).Start();
+                new Thread(() => { this.OnlineTools = this.installer.GetOnlineToolsData(); }).Start();
             }
             catch (Exception e)
             {
@@ -142,18 +142,18 @@ namespace ZendaTix.UI
             }
         }
 
-        private List<ToolData> SharePointTools
+        private List<ToolData> OnlineTools
         {
             get
             {
-                return this.sharePointTools;
+                return this.onlineTools;
             }
 
             set
             {
-                this.sharePointTools = value;
+                this.onlineTools = value;
                 // The bar maximum follows the number of online tools as soon as the list arrives.
-                this.SetProgressBarMax(this.sharePointTools.Count);
+                this.SetProgressBarMax(this.onlineTools.Count);
             }
         }
 

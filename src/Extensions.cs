@@ -104,7 +104,7 @@ namespace ZendaTix
             // example, 2022.1.0.0 gives "2022i" and 2022.0.0.0 gives "2022".
             applicationKey.SetValue("DisplayName", string.Format("Tekla Structures {0} Rentalin Library", version.Minor == 1 ? version.ToString(1) + "i" : version.ToString(1)));
             applicationKey.SetValue("ApplicationVersion", version.ToString());
-            applicationKey.SetValue("Publisher", "Rentalin");
+            applicationKey.SetValue("Publisher", Constants.Rentalin);
             applicationKey.SetValue("DisplayIcon", Application.ExecutablePath);
             applicationKey.SetValue("DisplayVersion", version.ToString());
             applicationKey.SetValue("URLInfoAbout", "http://www.vendor.example");

@@ -41,7 +41,7 @@ namespace ZendaTix.InstallerData
       set
       {
         dataDirectory = value;
-        InstallRecordsDirectory = new DirectoryInfo(Path.Combine(dataDirectory, "Extensions", "Installed"));
+        InstallRecordsDirectory = new DirectoryInfo(Path.Combine(dataDirectory, Constants.ExtensionsFolder, Constants.InstalledFolder));
       }
     }
 

@@ -36,8 +36,8 @@ namespace ZendaTix.InstallerData
             jsonSerializerSettings = new JsonSerializerSettings() { Formatting = Newtonsoft.Json.Formatting.Indented };
             jsonSerializerSettings.Converters.Add(new VersionConverter());
             this.parent = parent;
-            installedFileInfo = new FileInfo(Path.Combine(Constants.InstallerFolder, "InstalledTools.json"));
-            installedTSVersionInfo = new FileInfo(Path.Combine(Constants.InstallerFolder, "InstalledTSInfo.json"));
+            installedFileInfo = new FileInfo(Path.Combine(Constants.InstallerFolder, Constants.InstalledTools));
+            installedTSVersionInfo = new FileInfo(Path.Combine(Constants.InstallerFolder, Constants.InstalledTSInfo));
             IgnoredTools = new IgnoredTools();
             ToolsToUnInstall = new List<ToolData>();
             InstalledTools = new List<ToolData>();
@@ -115,17 +115,17 @@ namespace ZendaTix.InstallerData
             {
                 InstalledTeklaInfo versionInfo = new InstalledTeklaInfo
                 {
-                    BinDirectory = string.Format(@"C:\Program Files\Tekla Structures\{0}\bin", "2022.0"),
-                    DataDirectory = string.Format(@"C:\ProgramData\Trimble\Tekla Structures\{0}", "2022.0"),
-                    Name = "2022.0",
-                    Version = "2022.0"
+                    BinDirectory = string.Format(@"C:\Program Files\Tekla Structures\{0}\bin", Constants.TeklaVersionCode),
+                    DataDirectory = string.Format(@"C:\ProgramData\Trimble\Tekla Structures\{0}", Constants.TeklaVersionCode),
+                    Name = Constants.TeklaVersionCode,
+                    Version = Constants.TeklaVersionCode
                 };
                 InstalledTeklaInfo version = new InstalledTeklaInfo
                 {
-                    BinDirectory = string.Format(@"C:\TeklaStructures\{0}\bin", "2022.0"),
-                    DataDirectory = string.Format(@"C:\TeklaStructures\{0}", "2022.0"),
-                    Name = "2022.0",
-                    Version = "2022.0"
+                    BinDirectory = string.Format(@"C:\TeklaStructures\{0}\bin", Constants.TeklaVersionCode),
+                    DataDirectory = string.Format(@"C:\TeklaStructures\{0}", Constants.TeklaVersionCode),
+                    Name = Constants.TeklaVersionCode,
+                    Version = Constants.TeklaVersionCode
                 };
                 if (Directory.Exists(versionInfo.DataDirectory))
                 {
@@ -166,13 +166,13 @@ namespace ZendaTix.InstallerData
                 // with the "ZendaTix.Tools." prefix removed.
                 foreach (string resource in Assembly.GetExecutingAssembly().GetManifestResourceNames().Where(resource => resource.EndsWith(".tsep")))
                 {
-                    FileInfo file = new FileInfo(Path.Combine(Constants.InstallerFolder, resource.Replace("ZendaTix.Tools.", string.Empty)));
+                    FileInfo file = new FileInfo(Path.Combine(Constants.InstallerFolder, resource.Replace(Constants.ResourceMask, string.Empty)));
                     ToolsToInstall.Add(new ToolData(resource, file.FullName));
                 }
             }
             else
             {
-                this.logWriter.WriteLineLog($"Tekla version: {"2022"} isn't installed.");
+                this.logWriter.WriteLineLog($"Tekla version: {Constants.TeklaVersion} isn't installed.");
             }
 
             startGetTeklaInfo.Start();
@@ -186,7 +186,7 @@ namespace ZendaTix.InstallerData
         {
             get
             {
-                return allInstalledTekla.Where(version => version.Version == "2022.0")
+                return allInstalledTekla.Where(version => version.Version == Constants.TeklaVersionCode)
                                         .FirstOrDefault();
             }
         }
@@ -431,7 +431,7 @@ namespace ZendaTix.InstallerData
         public bool TeklaIsRunning()
         {
             bool ret = false;
-            Process[] teklaProcesses = Process.GetProcessesByName("TeklaStructures");
+            Process[] teklaProcesses = Process.GetProcessesByName(Constants.ProcessNameTS);
             for (int i = 0; CurrentTekla != null && i < teklaProcesses.Length && !ret; i++)
             {
                 ret = CurrentTekla.BinDirectory == new FileInfo(teklaProcesses[i].MainModule.FileName).Directory.FullName;
@@ -737,7 +737,7 @@ namespace ZendaTix.InstallerData
             // Only packages whose Manufacturer is "Rentalin" and whose DescriptiveName begins with
             // the current version string count as installed. For example, with Version "2022.0", a
             // name starting "2022.0" is kept and one starting "2021.0" is dropped.
-            InstalledTools.AddRange(allInstalledTseps.PackageRecords.Where(tool => tool.Manufacturer == "Rentalin" && CurrentTekla != null && tool.DescriptiveName.StartsWith(CurrentTekla.Version)).Select(x => new ToolData(x)));
+            InstalledTools.AddRange(allInstalledTseps.PackageRecords.Where(tool => tool.Manufacturer == Constants.Rentalin && CurrentTekla != null && tool.DescriptiveName.StartsWith(CurrentTekla.Version)).Select(x => new ToolData(x)));
             // Each saved entry is replaced by the live record with the same Name and Version, or
             // by null if there is none. The nulls are removed afterwards, so after this loop
             // ToolsToUnInstall only holds entries backed by a current package record. Going

@@ -59,8 +59,8 @@ namespace ZendaTix.OnlineClient
       {
         using (WebClient ftpClient = new WebClient())
         {
-          var link = string.Format(serverLink, "2022");
-          link = string.Format("{0}Rentalin_TS{1}_{2}.exe", link, "2022", "Poland");
+          var link = string.Format(serverLink, Constants.TeklaVersion);
+          link = string.Format("{0}Rentalin_TS{1}_{2}.exe", link, Constants.TeklaVersion, Constants.EnvironmentName);
           var data = ftpClient.DownloadData(link);
           if (data.Length > 0)
           {
@@ -81,8 +81,8 @@ namespace ZendaTix.OnlineClient
       {
         using (WebClient ftpClient = new WebClient())
         {
-          var environmentToolsPath = Path.Combine("environments", "Poland").ToLower();
-          var link = string.Format(serverLink, "2022");
+          var environmentToolsPath = Path.Combine("environments", Constants.EnvironmentName).ToLower();
+          var link = string.Format(serverLink, Constants.TeklaVersion);
           var files = JsonConvert.DeserializeObject<List<string>>(ftpClient.DownloadString(link + csServerGetTools))
                                .WhereToolIsTsep(environmentToolsPath)
                                .Select(tool => new FtpTool(link + tool)).ToList();
@@ -126,7 +126,7 @@ namespace ZendaTix.OnlineClient
       {
         using (WebClient ftpClient = new WebClient())
         {
-          var link = string.Format(serverLink, "2022");
+          var link = string.Format(serverLink, Constants.TeklaVersion);
           var data = Encoding.Default.GetString(ftpClient.DownloadData(link + "Environments/Poland/IgnoreTool.INI"));
           var tools = data
                       .Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
@@ -161,8 +161,8 @@ namespace ZendaTix.OnlineClient
       {
         using (WebClient ftpClient = new WebClient())
         {
-          var link = string.Format(serverLink, "2022");
-          var environmentToolsPath = Path.Combine("environments", "Poland").ToLower();
+          var link = string.Format(serverLink, Constants.TeklaVersion);
+          var environmentToolsPath = Path.Combine("environments", Constants.EnvironmentName).ToLower();
           var files = JsonConvert.DeserializeObject<List<string>>(ftpClient.DownloadString(link + csServerGetTools))
                                .WhereToolIsTsep(environmentToolsPath)
                                .Select(tool => new FtpTool(link + tool)).ToList();

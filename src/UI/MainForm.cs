@@ -47,7 +47,7 @@ namespace ZendaTix.UI
 
             try
             {
-                this.lbWelcomeTsVersion.Text = $"{this.Localization.GetText("albl_Welcome_TS_Version")} {"2022"}";
+                this.lbWelcomeTsVersion.Text = $"{this.Localization.GetText("albl_Welcome_TS_Version")} {Constants.TeklaVersion}";
 
                 this.installer = new Installer(this.LogWriter, this);
                 if (installer.ToolsToUnInstall.Count > 0)
@@ -117,7 +117,7 @@ namespace ZendaTix.UI
 
                 this.Localization.Localize(this);
                 // Runs after Localize so the placeholder in the translated text is filled in.
-                this.lbTeklaIsNotInstalled.Text = this.lbTeklaIsNotInstalled.Text.Replace("VERSION", "2022");
+                this.lbTeklaIsNotInstalled.Text = this.lbTeklaIsNotInstalled.Text.Replace("VERSION", Constants.TeklaVersion);
 
                 // Runs off the UI thread; the setter marshals the progress bar change back through
                 // Invoke.

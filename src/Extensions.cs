@@ -136,21 +136,19 @@ namespace ZendaTix
     /// </summary>
     public static List<T> FindControlByType<T>(this Control mainControl, bool getAllChild = false) where T : Control
     {
-      List<T> findControlByType = new List<T>();
+      List<T> controls = new List<T>();
       for (int index = 0; index < mainControl.Controls.Count; ++index)
       {
-        switch (mainControl.Controls[index])
+        if (mainControl.Controls[index] is T control)
         {
-          case T local:
-            findControlByType.Add(local);
-            break;
+          controls.Add(control);
         }
 
         if (getAllChild)
-          findControlByType.AddRange((IEnumerable<T>) Extensions.FindControlByType<T>(mainControl.Controls[index], getAllChild));
+          controls.AddRange(Extensions.FindControlByType<T>(mainControl.Controls[index], getAllChild));
       }
 
-      return findControlByType;
+      return controls;
     }
 
     public static void ForceDeleteFile(string path)
@@ -202,7 +200,7 @@ namespace ZendaTix
 
     public static void SaveResourceToDisk(this string resourceName, string fileToExtractTo)
     {
-      using (Stream sStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
+      using (Stream sStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
       using (FileStream fsOutput = new FileStream(fileToExtractTo, FileMode.Create))
       {
         byte[] lsBuffer = new byte[sStream.Length + 1];
@@ -210,7 +208,7 @@ namespace ZendaTix
         sStream.Read(lsBuffer, 0, Convert.ToInt32(sStream.Length));
         // The buffer is one byte longer than the resource, but only the resource's length is
         // written.
-        fsOutput.Write(lsBuffer, 0, Convert.ToInt32(lsBuffer.Length - 1));
+        fsOutput.Write(lsBuffer, 0, lsBuffer.Length - 1);
         fsOutput.Flush();
         fsOutput.Close();
 

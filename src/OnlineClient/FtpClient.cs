@@ -29,7 +29,7 @@ namespace ZendaTix.OnlineClient
       ServicePointManager.Expect100Continue = true;
       ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
       ServicePointManager.ServerCertificateValidationCallback
-                = (RemoteCertificateValidationCallback)((sender, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; });
+                = (sender, certificate, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
 
       this.container = new CookieContainer();
     }
@@ -140,8 +140,7 @@ namespace ZendaTix.OnlineClient
 
             if (lastString.Any(char.IsDigit))
             {
-              var replacedString = name.Replace(lastString, string.Format("({0})", lastString));
-              return replacedString;
+              return name.Replace(lastString, string.Format("({0})", lastString));
             }
 
             return name;

@@ -113,27 +113,27 @@ namespace ZendaTix.InstallerData
             // exists is used.
             if (CurrentTekla == null)
             {
-                InstalledTeklaInfo versionInfo = new InstalledTeklaInfo
+                InstalledTeklaInfo programFilesTekla = new InstalledTeklaInfo
                 {
                     BinDirectory = string.Format(@"C:\Program Files\Tekla Structures\{0}\bin", Constants.TeklaVersionCode),
                     DataDirectory = string.Format(@"C:\ProgramData\Trimble\Tekla Structures\{0}", Constants.TeklaVersionCode),
                     Name = Constants.TeklaVersionCode,
                     Version = Constants.TeklaVersionCode
                 };
-                InstalledTeklaInfo version = new InstalledTeklaInfo
+                InstalledTeklaInfo rootFolderTekla = new InstalledTeklaInfo
                 {
                     BinDirectory = string.Format(@"C:\TeklaStructures\{0}\bin", Constants.TeklaVersionCode),
                     DataDirectory = string.Format(@"C:\TeklaStructures\{0}", Constants.TeklaVersionCode),
                     Name = Constants.TeklaVersionCode,
                     Version = Constants.TeklaVersionCode
                 };
-                if (Directory.Exists(versionInfo.DataDirectory))
+                if (Directory.Exists(programFilesTekla.DataDirectory))
                 {
-                    allInstalledTekla.Add(versionInfo);
+                    allInstalledTekla.Add(programFilesTekla);
                 }
-                else if (Directory.Exists(version.DataDirectory))
+                else if (Directory.Exists(rootFolderTekla.DataDirectory))
                 {
-                    allInstalledTekla.Add(version);
+                    allInstalledTekla.Add(rootFolderTekla);
                 }
             }
 
